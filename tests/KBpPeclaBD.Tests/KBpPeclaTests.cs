@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KBpPeclaBD;
 using Xunit;
 
 namespace KBpPeclaBD.Tests
@@ -25,7 +24,7 @@ namespace KBpPeclaBD.Tests
 
         public void Dispose()
         {
-            try { pecla.Dispose(); } catch (Exception) { }
+            pecla.Dispose();
             host.Abort();
         }
 
