@@ -142,8 +142,8 @@ namespace KactusServer
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8732;
             string service = args.Length > 1 ? args[1] : "KBpPeclaWCF";
-            Open(port, service);
-            Console.WriteLine("Kactus stand-in listening at net.tcp://localhost:" + port + "/" + service);
+            ServiceHost host = Open(port, service);
+            Console.WriteLine("Kactus stand-in listening at " + host.Description.Endpoints[0].Address);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }
