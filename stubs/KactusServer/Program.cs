@@ -133,7 +133,7 @@ namespace KactusServer
         public static ServiceHost Open(int port, string service)
         {
             ServiceHost host = new ServiceHost(typeof(KBpPeclaWCF));
-            host.AddServiceEndpoint(typeof(IKBpPeclaWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/" + service);
+            host.AddServiceEndpoint(typeof(IKBpPeclaWCF), new NetTcpBinding(), "net.tcp://localhost:" + port + "/" + service);
             host.Open();
             return host;
         }

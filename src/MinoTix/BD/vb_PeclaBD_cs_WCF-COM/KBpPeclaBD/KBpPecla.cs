@@ -56,9 +56,7 @@ namespace KBpPeclaBD
            catch (TimeoutException timeout)
            {
                InicializaServer();
-               object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-               if (data == null) return DBNull.Value;
-               return data;
+               throw new System.Runtime.InteropServices.COMException(timeout.GetType().FullName + Message);
            }
            catch (Exception ex)
            {
@@ -503,10 +501,7 @@ namespace KBpPeclaBD
             catch (TimeoutException timeout)
             {
                 InicializaServer();
-                object[] data;
-                int res = com.EjecutarSQL((object[])pDataIN, out data, out pStError);
-                pDataOUT = data;
-                return res;
+                throw new System.Runtime.InteropServices.COMException(timeout.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

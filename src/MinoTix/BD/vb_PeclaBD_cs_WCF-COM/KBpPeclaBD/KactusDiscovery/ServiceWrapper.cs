@@ -11,7 +11,7 @@ namespace KactusDiscovery
 
         public ServiceWrapper(string valueA, string valueB)
         {
-            System.ServiceModel.NetTcpBinding binding = new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None);
+            System.ServiceModel.NetTcpBinding binding = new System.ServiceModel.NetTcpBinding();
             System.ServiceModel.EndpointAddress address = new System.ServiceModel.EndpointAddress("net.tcp://" + valueA + "/" + valueB);
             Channel = new System.ServiceModel.ChannelFactory<T>(binding, address).CreateChannel();
         }
