@@ -12,8 +12,8 @@ namespace KBpPeclaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KBpPecla()
         {
@@ -21,14 +21,14 @@ namespace KBpPeclaBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_servidor, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = valueA;
+            g_servicio = valueB;
             com = new KactusDiscovery.ServiceWrapper<KBpPeclaBD.ServiceReference.IKBpPeclaWCF>(valueA, valueB).Channel;
         }
     
