@@ -99,7 +99,7 @@ namespace KBpPeclaBD
            catch (TimeoutException timeout)
            {
                InicializaServer();
-               object resul = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamNew, ref  OwnerData);;
+               object resul = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ParamNew, ref  OwnerData);
                Params = "";
                return resul;
            }
@@ -294,13 +294,13 @@ namespace KBpPeclaBD
             }
             catch (System.ServiceModel.CommunicationException comex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = comex.Message;
                 return 0;
             }
             catch (TimeoutException timeout)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = timeout.Message;
                 return 0;
             }
@@ -349,8 +349,7 @@ namespace KBpPeclaBD
         {
             try
             {
-                DateTime fec = com.BuscarFechaServidor();
-                return fec;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException faultex)
             {
@@ -429,8 +428,7 @@ namespace KBpPeclaBD
             try
             {
                 object[] args = (Object[])pDataIN;
-                int res = com.GenerarRMT(args);
-                return res;
+                return com.GenerarRMT(args);
             }
             catch (System.ServiceModel.FaultException faultex)
             {
