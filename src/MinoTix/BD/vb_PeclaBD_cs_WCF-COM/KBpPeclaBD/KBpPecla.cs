@@ -244,7 +244,7 @@ namespace KBpPeclaBD
         #endregion
 
        /// <summary>
-       /// Evento del objeto WCF faltó
+       /// Evento de falla del canal WCF
        /// </summary>
        /// <param name="sender"></param>
        /// <param name="e"></param>
